@@ -1,0 +1,6 @@
+public enum PSRAxis
+{
+	AXIX_X,
+	AXIX_Y,
+	AXIX_Z,
+}
