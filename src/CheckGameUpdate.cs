@@ -310,8 +310,8 @@ public static class CheckGameUpdate
 
         if (string.IsNullOrEmpty(s_version) || string.IsNullOrEmpty(s_minorVersionInGameInfo))
         {
-            checkCall(1f);
             bytesCountCallback(0);
+            checkCall(1f);
 
             yield break;
         }
@@ -492,8 +492,8 @@ public static class CheckGameUpdate
             }
         }
 
-        checkCall(1f);
         bytesCountCallback(s_allBytesLength);
+        checkCall(1f);
     }
 
 
