@@ -307,7 +307,11 @@ public class AssetUpdateLevel : MonoBehaviour
 				m_lastUpdateInternetSpeedTime = curTime;
 			}
 			
-			m_lbl_stateInfo.text = s_strDownloading.Replace("&1", string.Format("{0}KB", (uint)((float)downloadedLength * s_1divideby1024))).Replace("&2", m_strAllDownloadBytes).Replace("&3", string.Format("{0} KB/S",m_downloadSpeed));
+			// An error text stays on the screen until the error clears.
+			if (m_updateErrorCode == UpdateErrorCode.UEC_NOERROR)
+			{
+				m_lbl_stateInfo.text = s_strDownloading.Replace("&1", string.Format("{0}KB", (uint)((float)downloadedLength * s_1divideby1024))).Replace("&2", m_strAllDownloadBytes).Replace("&3", string.Format("{0} KB/S",m_downloadSpeed));
+			}
 		}
 		if (progress >= 1.0f)
 		{
