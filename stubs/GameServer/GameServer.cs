@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 
 public sealed class GameServer : IDisposable
 {
@@ -17,17 +18,17 @@ public sealed class GameServer : IDisposable
 		m_root = root;
 		m_listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
 		m_listener.Start();
-		Serve();
+		Task.Run(Serve);
 	}
 
-	async void Serve()
+	async Task Serve()
 	{
 		while (true)
 		{
 			HttpListenerContext context;
 			try
 			{
-				context = await m_listener.GetContextAsync();
+				context = await m_listener.GetContextAsync().ConfigureAwait(false);
 			}
 			catch (Exception)
 			{

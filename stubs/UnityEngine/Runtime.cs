@@ -138,14 +138,14 @@ namespace UnityEngine
 
 		async Task<byte[]> Fetch(string url)
 		{
-			using (HttpResponseMessage response = await s_client.GetAsync(url))
+			using (HttpResponseMessage response = await s_client.GetAsync(url).ConfigureAwait(false))
 			{
 				if (!response.IsSuccessStatusCode)
 				{
 					m_statusError = string.Format("{0} {1}", (int)response.StatusCode, response.ReasonPhrase);
 					return new byte[0];
 				}
-				return await response.Content.ReadAsByteArrayAsync();
+				return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 			}
 		}
 
