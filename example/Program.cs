@@ -47,7 +47,7 @@ public static class Program
 		{
 			Console.WriteLine("quit");
 		}
-		else if (Host.log.Contains("AssetUpdate started") || Host.RunUntil(() => Host.log.Contains("AssetUpdate started"), 2))
+		else if (Host.RunUntil(() => Host.log.Contains("AssetUpdate started"), 2))
 		{
 			Console.WriteLine("entered the game");
 		}

@@ -176,11 +176,15 @@ namespace UnityEngine
 		/// </summary>
 		public static bool RunUntil(Func<bool> done, int maxFrames)
 		{
-			for (int i = 0; i < maxFrames && !done(); ++i)
+			for (int i = 0; !done(); ++i)
 			{
+				if (i == maxFrames)
+				{
+					return false;
+				}
 				Frame();
 			}
-			return done();
+			return true;
 		}
 	}
 }
