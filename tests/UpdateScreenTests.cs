@@ -71,6 +71,21 @@ public class UpdateScreenTests : IDisposable
 		return StateInfo.text.StartsWith("Downloading ") && m_level.transform.FindChild("offset/progress_bar").GetComponent<UISlider>().value >= 1f;
 	}
 
+	/// <summary>
+	/// Runs frames until done, keeping each text that the state label shows.
+	/// </summary>
+	bool RunUntil(Func<bool> done, List<string> shown)
+	{
+		return Host.RunUntil(() =>
+		{
+			if (!shown.Contains(StateInfo.text))
+			{
+				shown.Add(StateInfo.text);
+			}
+			return done();
+		}, 300);
+	}
+
 	string Data(string name)
 	{
 		string path = Path.Combine(m_dataPath, name);
@@ -94,8 +109,9 @@ public class UpdateScreenTests : IDisposable
 		string replaced = new string('b', 1900);
 		Serve("1.0", Listed("+", "added.bytes", added, true), Listed("=", "replaced.bytes", replaced, true), "-\tgone.bytes");
 
-		Assert.True(Host.RunUntil(Downloaded, 300));
-		Assert.Contains("/5KB ", StateInfo.text);
+		List<string> shown = new List<string>();
+		Assert.True(RunUntil(Downloaded, shown));
+		Assert.All(shown.FindAll(text => text.StartsWith("Downloading ")), text => Assert.Contains("/5KB ", text));
 		Assert.Equal(added, Data("added.bytes"));
 		Assert.Equal(replaced, Data("replaced.bytes"));
 		Assert.Null(Data("gone.bytes"));
@@ -189,14 +205,7 @@ public class UpdateScreenTests : IDisposable
 		{
 			Serve("1.0");
 			List<string> shown = new List<string>();
-			Assert.True(Host.RunUntil(() =>
-			{
-				if (!shown.Contains(StateInfo.text))
-				{
-					shown.Add(StateInfo.text);
-				}
-				return m_level.gameObject.GetComponent("AssetUpdate") != null;
-			}, 300));
+			Assert.True(RunUntil(() => m_level.gameObject.GetComponent("AssetUpdate") != null, shown));
 			int loading1 = shown.IndexOf("Loading (1/3)...");
 			Assert.True(loading1 >= 0);
 			Assert.Equal(new[] { "Loading (1/3)...", "Loading (2/3)...", "Loading (3/3)..." }, shown.GetRange(loading1, 3));

@@ -37,11 +37,8 @@ namespace UnityEngine
 			{
 				return null;
 			}
-			foreach (string file in Directory.GetFiles(folder, Path.GetFileName(fullPath) + ".*"))
-			{
-				return new TextAsset(File.ReadAllBytes(file)) as T;
-			}
-			return null;
+			string file = Array.Find(Directory.GetFiles(folder), found => Path.GetFileNameWithoutExtension(found) == Path.GetFileName(fullPath));
+			return file == null ? null : new TextAsset(File.ReadAllBytes(file)) as T;
 		}
 	}
 
