@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public static class Program
 {
-	const int MaxFrames = 3000;
+	const int MAX_FRAMES = 3000;
 
 	public static int Main(string[] args)
 	{
@@ -17,7 +17,7 @@ public static class Program
 		Console.WriteLine("persistentDataPath: " + dataPath);
 
 		Scenes.BuildScene0(0.5f);
-		if (Host.RunUntil(() => Host.scenes.Contains(1) || Host.quit, MaxFrames) && !Host.quit)
+		if (Host.RunUntil(() => Host.scenes.Contains(1) || Host.quit, MAX_FRAMES) && !Host.quit)
 		{
 			AssetUpdateLevel level = Scenes.BuildScene1();
 			Transform tf = level.transform;
@@ -40,7 +40,7 @@ public static class Program
 					alert.FindChild("button_Yes").gameObject.SendMessage("OnClick");
 				}
 				return Host.quit || level.gameObject.GetComponent("AssetUpdate") != null;
-			}, MaxFrames);
+			}, MAX_FRAMES);
 		}
 
 		if (Host.quit)
@@ -53,7 +53,7 @@ public static class Program
 		}
 		else
 		{
-			Console.WriteLine(string.Format("stopped after {0} frames without entering the game", MaxFrames));
+			Console.WriteLine(string.Format("stopped after {0} frames without entering the game", MAX_FRAMES));
 			return 1;
 		}
 		return 0;
