@@ -160,7 +160,7 @@ public class UpdateScreenTests : IDisposable
 		Host.RunUntil(() => false, 10);
 		Assert.Null(Data("late.bytes"));
 
-		File.WriteAllText(Path.Combine(m_serverRoot, "update", "2", "late.bytes"), "late");
+		Listed("+", "late.bytes", "late", true);
 		Assert.True(Host.RunUntil(Downloaded, 100));
 		Assert.Equal("late", Data("late.bytes"));
 	}
