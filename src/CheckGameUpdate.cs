@@ -63,6 +63,7 @@ public static class CheckGameUpdate
 		if(s_gameInfoText == null)
 		{
 			Debug.LogError("No GameInfo!!!!");
+			return;
 		}
 		
 		string[] infosPerLine			= s_gameInfoText.text.Split(new string[] {"\r\n"}, StringSplitOptions.None);
@@ -228,6 +229,7 @@ public static class CheckGameUpdate
 			string fileName						= Path.GetFileName(filePath);
             if (string.Compare(s_resourceVersionFile, fileName, true) != 0)
 			{
+				int retryCount						= 0;
 				while(true)
 				{
 					try
@@ -239,6 +241,10 @@ public static class CheckGameUpdate
 					catch(Exception e)
 					{
 						Debug.LogError(string.Format("Delete {0} Failed!! {1}", filePath, e.Message));
+						if(++retryCount >= RETRYCOUNT)
+						{
+							break;
+						}
 					}
 				}
 			}
@@ -298,6 +304,11 @@ public static class CheckGameUpdate
 
             if (string.IsNullOrEmpty(RESOURCE_SERVER) || string.IsNullOrEmpty(AUTH_SERVER))
             {
+                if (++retryCount == RETRYCOUNT)
+                {
+                    errorCallback(AssetUpdateLevel.UpdateErrorCode.UEC_CHECKERROR);
+                }
+
                 continue;
             }
             
@@ -507,6 +518,7 @@ public static class CheckGameUpdate
     {
         MD5 md5		                = MD5.Create();
         byte[] md5Bytes             = md5.ComputeHash(bytes);
+        md5.Dispose();
 
         StringBuilder sBuilder      = new StringBuilder();
 
@@ -621,7 +633,7 @@ public static class CheckGameUpdate
 
 							if (www.bytesDownloaded > 0)
 							{
-								downloadedLength += (uint)www.bytesDownloaded;
+								downloadedLength = allDownloadedLength + (uint)www.bytesDownloaded;
 							}
 							
 							if(downloadedLength > s_allBytesLength)
@@ -652,6 +664,11 @@ public static class CheckGameUpdate
                     if (string.Compare(md5, mfInfo.fileChecksum, StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         Debug.LogError("MD5 is not the same! computed md5: " + md5 + " md5 in http: " + mfInfo.fileChecksum);
+
+                        if (++retryCount == RETRYCOUNT)
+                        {
+                            errorCallback(AssetUpdateLevel.UpdateErrorCode.UEC_DOWNLOADERROR);
+                        }
 
                         continue;
                     }

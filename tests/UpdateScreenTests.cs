@@ -146,19 +146,18 @@ public class UpdateScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void AFileMissingOnTheServerShowsDownloadErrorAndIsTakenOnlyWithItsMD5()
+	public void AFileServedUnlikeItsMD5ShowsDownloadErrorAndIsTakenOnlyWithItsMD5()
 	{
-		Serve("1.0", Listed("+", "first.bytes", "1", true), Listed("+", "late.bytes", "late", false));
+		string late = Listed("+", "late.bytes", "late", false);
+		File.WriteAllText(Path.Combine(m_serverRoot, "update", "2", "late.bytes"), "LATE");
+		Serve("1.0", Listed("+", "first.bytes", "1", true), late);
 		Assert.True(Host.RunUntil(() => StateInfo.text == "Download failed, retrying...", 300));
 		Assert.Equal("1", Data("first.bytes"));
+		Assert.Null(Data("late.bytes"));
 		Assert.Equal("1.0&1", Data("resversion.txt"));
 
 		Host.Send("OnApplicationPause", true);
 		Assert.Equal("first.bytes\n", Data(DownloadedList));
-
-		File.WriteAllText(Path.Combine(m_serverRoot, "update", "2", "late.bytes"), "LATE");
-		Host.RunUntil(() => false, 10);
-		Assert.Null(Data("late.bytes"));
 
 		Listed("+", "late.bytes", "late", true);
 		Assert.True(Host.RunUntil(Downloaded, 100));
