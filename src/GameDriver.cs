@@ -154,11 +154,14 @@ public class GameDriver : MonoBehaviour
     {
         if(Application.platform == RuntimePlatform.Android && m_decorView != null )
         {
+            // Android lets only its UI thread change a view, so the call is posted to it.
+            m_decorView.Call<bool>("post", new AndroidJavaRunnable(() => {
             try{  
                 m_decorView.Call("setSystemUiVisibility",(SYSTEM_UI_FLAG_IMMERSIVE_STICKY | SYSTEM_UI_FLAG_HIDE_NAVIGATION | SYSTEM_UI_FLAG_FULLSCREEN)); 
             }catch (System.Exception e)  {  
                 Debug.LogError("TurnImmersiveModeOn Failed, The reason is: " + e.Message);  
             }  
+            }));
         }
     }
 

@@ -214,7 +214,16 @@ namespace UnityEngine
 
 		public T Call<T>(string methodName, params object[] args)
 		{
-			return Answer<T>(string.Format("{0}.{1}({2})", m_name, methodName, string.Join(", ", args)));
+			T answer = Answer<T>(string.Format("{0}.{1}({2})", m_name, methodName, string.Join(", ", args)));
+			// The device's UI thread runs a runnable that is handed on; here it runs at once.
+			foreach (object arg in args)
+			{
+				if (arg is AndroidJavaRunnable)
+				{
+					((AndroidJavaRunnable)arg)();
+				}
+			}
+			return answer;
 		}
 
 		static T Answer<T>(string member)
@@ -227,6 +236,8 @@ namespace UnityEngine
 		{
 		}
 	}
+
+	public delegate void AndroidJavaRunnable();
 
 	public class AndroidJavaClass : AndroidJavaObject
 	{
