@@ -56,8 +56,9 @@ public class CheckObbLevel : MonoBehaviour{
 		{	
 			GooglePlayDownloader.FetchOBB();
 		}else{
-			// The OBB file is already present, so the next scene loads right away.
+			// The OBB file is already present, so the next scene loads right away, and only once.
 			LoadNextScene();
+			enabled = false;
 		}
 	}
 	

@@ -42,7 +42,7 @@ public class RenderQueue : MonoBehaviour
         {
             UIDrawCall drawCall = widget.drawCall;
 
-            if ( drawCall )
+            if ( drawCall && drawCall.dynamicMaterial )
             {
                 m_oldRenderQuere = drawCall.dynamicMaterial.renderQueue;
                 m_mat.renderQueue = m_oldRenderQuere + relatedWidgetQueue;
