@@ -58,15 +58,15 @@ public static class CheckGameUpdate
 	
 	public static void Init()
 	{
-		TextAsset s_gameInfoText		= Resources.Load<TextAsset>("GameInfo");
+		TextAsset gameInfoText		= Resources.Load<TextAsset>("GameInfo");
 		
-		if(s_gameInfoText == null)
+		if(gameInfoText == null)
 		{
 			Debug.LogError("No GameInfo!!!!");
 			return;
 		}
 		
-		string[] infosPerLine			= s_gameInfoText.text.Split(new string[] {"\r\n"}, StringSplitOptions.None);
+		string[] infosPerLine			= gameInfoText.text.Split(new string[] {"\r\n"}, StringSplitOptions.None);
 		int infosPerLineCount			= infosPerLine.Length;
 		
 		for(int i = 0; i < infosPerLineCount; ++i)
@@ -535,10 +535,10 @@ public static class CheckGameUpdate
     private static void ParseDownloadedFile()
 	{
 		byte[] bytes				= null;
-		string s_downloadedFilesPath= Path.Combine(Application.persistentDataPath, s_downloadedFilesName);
-        if (File.Exists(s_downloadedFilesPath))
+		string downloadedFilesPath = Path.Combine(Application.persistentDataPath, s_downloadedFilesName);
+        if (File.Exists(downloadedFilesPath))
 		{
-			using(FileStream file = new FileStream(s_downloadedFilesPath, FileMode.Open, FileAccess.Read))
+			using(FileStream file = new FileStream(downloadedFilesPath, FileMode.Open, FileAccess.Read))
             {
                 if (file != null)
 				{
@@ -571,7 +571,7 @@ public static class CheckGameUpdate
 			}
 		}
 
-		s_downloadedFile			= new FileStream(s_downloadedFilesPath, FileMode.Append, FileAccess.Write);
+		s_downloadedFile			= new FileStream(downloadedFilesPath, FileMode.Append, FileAccess.Write);
 	}
 
     public static IEnumerator UpdateGame(Callback<float, uint> callback, Callback<AssetUpdateLevel.UpdateErrorCode> errorCallback)
