@@ -260,7 +260,7 @@ public static class CheckGameUpdate
                                           Callback<AssetUpdateLevel.UpdateErrorCode> errorCallback,
                                           Callback<uint> bytesCountCallback)
 	{
-        string        channleId     = string.Empty;
+        string        channelId     = string.Empty;
 		string      platform      = null;
 
         platform        = "android";
@@ -276,7 +276,7 @@ public static class CheckGameUpdate
                                                                     s_envCfgServer,
                                                                     platform,
                                                                     s_version,
-                                                                    channleId));
+                                                                    channelId));
             yield return envWWW;
 
             if (!string.IsNullOrEmpty(envWWW.error))
@@ -425,7 +425,7 @@ public static class CheckGameUpdate
                                                          platform,
                                                          s_version,
                                                          s_nowResourceVersion,
-                                                         channleId));
+                                                         channelId));
                 yield return loadVersionWww;
                 
 				if (!string.IsNullOrEmpty(loadVersionWww.error))

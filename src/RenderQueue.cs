@@ -21,7 +21,7 @@ public class RenderQueue : MonoBehaviour
     public bool runOnlyOnce = true;
 
     // If run more than once, check this
-    int m_oldRenderQuere;
+    int m_oldRenderQueue;
 
     void Start()
     {
@@ -44,8 +44,8 @@ public class RenderQueue : MonoBehaviour
 
             if ( drawCall && drawCall.dynamicMaterial )
             {
-                m_oldRenderQuere = drawCall.dynamicMaterial.renderQueue;
-                m_mat.renderQueue = m_oldRenderQuere + relatedWidgetQueue;
+                m_oldRenderQueue = drawCall.dynamicMaterial.renderQueue;
+                m_mat.renderQueue = m_oldRenderQueue + relatedWidgetQueue;
                 renderQueue = m_mat.renderQueue;
                 if ( runOnlyOnce )
                 {
@@ -84,14 +84,14 @@ public class RenderQueue : MonoBehaviour
                     return;
                 }
 
-                int oldRenderQueue = drawCall.dynamicMaterial.renderQueue;
-                if ( m_oldRenderQuere > 0 && oldRenderQueue == m_oldRenderQuere )
+                int drawCallQueue = drawCall.dynamicMaterial.renderQueue;
+                if ( m_oldRenderQueue > 0 && drawCallQueue == m_oldRenderQueue )
                 {
                     return;
                 }
 
-                m_oldRenderQuere = oldRenderQueue;
-                m_mat.renderQueue = m_oldRenderQuere + relatedWidgetQueue;
+                m_oldRenderQueue = drawCallQueue;
+                m_mat.renderQueue = m_oldRenderQueue + relatedWidgetQueue;
                 renderQueue = m_mat.renderQueue;
                 if ( runOnlyOnce )
                 {
