@@ -391,10 +391,10 @@ public class AssetUpdateLevel : MonoBehaviour
 		}
 	}
 
-	private void UpdateBytesCountCallback(uint l)
+	private void UpdateBytesCountCallback(uint bytesCount)
 	{
 		// Rounds the total size up, so any size from 1 to 1024 bytes shows as 1KB.
-		m_strAllDownloadBytes = string.Format("{0}KB",(uint)Mathf.CeilToInt(l * s_1divideby1024));
+		m_strAllDownloadBytes = string.Format("{0}KB",(uint)Mathf.CeilToInt(bytesCount * s_1divideby1024));
 	}
 
 	public void UpdateGame()

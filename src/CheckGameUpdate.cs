@@ -673,10 +673,10 @@ public static class CheckGameUpdate
                         continue;
                     }
 
-                    string path             = Path.GetFileName(url);
+                    string fileName         = Path.GetFileName(url);
                     while (true)
                     {
-                        using (FileStream  file = new FileStream(Path.Combine(Application.persistentDataPath, path),
+                        using (FileStream  file = new FileStream(Path.Combine(Application.persistentDataPath, fileName),
                                                                  FileMode.Create, FileAccess.Write))
                         {
                             if (file == null)

@@ -12,12 +12,12 @@ public class EffectBase : MonoBehaviour
 	{
 		m_gameObject = this.gameObject;
 		
-		EffectMonitor tmp = m_gameObject.GetComponent<EffectMonitor>();
-		if (tmp == null)
+		EffectMonitor monitor = m_gameObject.GetComponent<EffectMonitor>();
+		if (monitor == null)
 		{
-            tmp = m_gameObject.AddComponent<EffectMonitor>();
+            monitor = m_gameObject.AddComponent<EffectMonitor>();
 		}
 
-        tmp.AddEffect(this);
+        monitor.AddEffect(this);
 	}
 }

@@ -202,10 +202,10 @@ public class GameDriver : MonoBehaviour
             Type type = s_miscAssembly.GetType("Misc.MiscManager");
             if ( type != null ) 
             {
-                MethodInfo m = type.GetMethod("Init");
-                if ( m != null )
+                MethodInfo init = type.GetMethod("Init");
+                if ( init != null )
                 {
-                    m.Invoke(null, null);
+                    init.Invoke(null, null);
                 }
             }
         }
@@ -217,10 +217,10 @@ public class GameDriver : MonoBehaviour
             {
 
                 UnityEngine.Object component = go.AddComponent(type);
-                MethodInfo m = type.GetMethod("InitConfig", new Type[] {typeof(Callback<float>)});
-                if ( m != null )
+                MethodInfo initConfig = type.GetMethod("InitConfig", new Type[] {typeof(Callback<float>)});
+                if ( initConfig != null )
                 {
-                    m.Invoke(component, new object[] {callback});
+                    initConfig.Invoke(component, new object[] {callback});
                 }
             }
         }
