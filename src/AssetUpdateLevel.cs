@@ -255,8 +255,7 @@ public class AssetUpdateLevel : MonoBehaviour
 			// The state moves to Entering before the GameDriver is added, so the component is
 			// added only once.
 			m_levelState = State.Entering;
-			GameDriver theGameDriver = m_gameObject.AddComponent<GameDriver>();
-			theGameDriver.GameUpdateJustEnded();
+			m_gameObject.AddComponent<GameDriver>().GameUpdateJustEnded();
 		}	
 	}
 
@@ -292,7 +291,7 @@ public class AssetUpdateLevel : MonoBehaviour
 
 			if (pad > 0)
 			{
-				m_downloadSpeed = (uint)((float)pad / delta * s_1divideby1024);
+				m_downloadSpeed = (uint)(pad / delta * s_1divideby1024);
 				m_lbl_stateInfo.text = s_strDownloading.Replace("&1", m_strAllDownloadBytes).Replace("&2", m_strAllDownloadBytes).Replace("&3", string.Format("{0} KB/S", m_downloadSpeed));
 
 				m_lastDownloadedLength = downloadedLength;
@@ -301,7 +300,7 @@ public class AssetUpdateLevel : MonoBehaviour
 		}else{
 			if ((pad > 0 && m_downloadSpeed == 0) || delta > 0.8f)
 			{
-				m_downloadSpeed = (uint)((float)pad / delta * s_1divideby1024);
+				m_downloadSpeed = (uint)(pad / delta * s_1divideby1024);
 
 				m_lastDownloadedLength = downloadedLength;
 				m_lastUpdateInternetSpeedTime = curTime;
@@ -310,7 +309,7 @@ public class AssetUpdateLevel : MonoBehaviour
 			// An error text stays on the screen until the error clears.
 			if (m_updateErrorCode == UpdateErrorCode.UEC_NOERROR)
 			{
-				m_lbl_stateInfo.text = s_strDownloading.Replace("&1", string.Format("{0}KB", (uint)((float)downloadedLength * s_1divideby1024))).Replace("&2", m_strAllDownloadBytes).Replace("&3", string.Format("{0} KB/S",m_downloadSpeed));
+				m_lbl_stateInfo.text = s_strDownloading.Replace("&1", string.Format("{0}KB", (uint)(downloadedLength * s_1divideby1024))).Replace("&2", m_strAllDownloadBytes).Replace("&3", string.Format("{0} KB/S",m_downloadSpeed));
 			}
 		}
 		if (progress >= 1.0f)

@@ -121,8 +121,7 @@ public static class CheckGameUpdate
 		int linesCount				= lines.Length;
 		for(int i = 0; i < linesCount; ++i)
 		{
-			string oneLine			= lines[i];
-			string effectiveStr     = oneLine.Trim();
+			string effectiveStr     = lines[i].Trim();
 			
 			if(IsStringEffective(effectiveStr))
 			{
@@ -161,10 +160,9 @@ public static class CheckGameUpdate
 					}
 					else if(j == 3)
 					{
-                        string strLength    = s;
-                        if (!string.IsNullOrEmpty(strLength))
+                        if (!string.IsNullOrEmpty(s))
                         {
-                            tmpValue    = Convert.ToUInt32(strLength);
+                            tmpValue    = Convert.ToUInt32(s);
                         }
                     }
                 }
@@ -261,9 +259,7 @@ public static class CheckGameUpdate
                                           Callback<uint> bytesCountCallback)
 	{
         string        channelId     = string.Empty;
-		string      platform      = null;
-
-        platform        = "android";
+		string      platform      = "android";
 
         int oldRetryCount                   = 0;
         int retryCount                      = 0;
@@ -560,8 +556,7 @@ public static class CheckGameUpdate
 				int linesCount				= lines.Length;
 				for(int i = 0; i < linesCount; ++i)
 				{
-					string oneLine			= lines[i];
-					string effectiveStr     = oneLine.Trim();
+					string effectiveStr     = lines[i].Trim();
 
 					if (!string.IsNullOrEmpty(effectiveStr))
 					{

@@ -16,8 +16,7 @@ public class EffectMonitor : MonoBehaviour
 
         for (int i = 0; i < iCount; ++i)
         {
-            EffectBase theEffect = m_activeEffect[i];
-            theEffect.Reset();
+            m_activeEffect[i].Reset();
         }
     }
 }
